@@ -245,7 +245,6 @@ namespace melsaTor
                 OutlookTimer.Tick += new EventHandler(OutlookTimer_Tick);
                 OutlookTimer.Start();
                 outlookApplication.NewMailEx += new ApplicationEvents_11_NewMailExEventHandler(A_NewMailEx);
-                MessageEscalationScheduler.Start();
             });
         }
 

@@ -8,15 +8,12 @@ using System.Windows.Media;
 
 using PointE = System.Drawing.Point;
 using GDI = System.Drawing;
-using daldebexColor = BusylightSDK.Color;
 
 using System.Windows.Controls.Primitives;
 using System.Windows.Media.Effects;
 using System.Windows.Threading;
-using Hardcodet.Wpf.TaskbarNotification;
 using System.Reflection;
 using System.Windows.Interop;
-using melsaTor.Classes;
 using Custom;
 
 namespace melsaTor
@@ -32,7 +29,7 @@ namespace melsaTor
             this.DataContext = this;
 			BLPropertyBase.dispatcher = Application.Current.Dispatcher;
             
-            this.Title = "melsaTor " + AssemblyInformation.AssemblyVersion;
+            this.Title = "melsaTor " + BLPropertyBase.AssemblyVersion;
         }
 
         public event Action SelectionChanged;

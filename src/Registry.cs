@@ -1,5 +1,3 @@
-using melsaTor.Vendor;
-using melsaTor.Vendor.Innovaphone;
 using Microsoft.Win32;
 using System;
 using System.Collections.Generic;

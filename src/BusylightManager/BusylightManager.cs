@@ -238,7 +238,7 @@ namespace melsaTor.BusylightManager
                 ds.Add("daldebex TIMER", BusylightSource.bls_timemanagement);
                 ds.Add("Manual Changer", BusylightSource.bls_manual);
                 ds.Add("Outlook", BusylightSource.bls_outlook);
-                if (BLPropertyBase.KaundoBoxConnected)
+                if (BLPropertyBase.PrineniaBoxConnected)
                 {
                     ds.Add("daldebexBOX", BusylightSource.bls_kuandobox);
                 }
@@ -338,7 +338,7 @@ namespace melsaTor.BusylightManager
                 eventtype = "Notification",
                 eventnames = new List<string>() { "New Mail", "Calendar Reminder" }
             });
-            if (BLPropertyBase.KaundoBoxConnected)
+            if (BLPropertyBase.PrineniaBoxConnected)
             {
                 prios.Add(new Priority()
                 {
@@ -994,7 +994,7 @@ namespace melsaTor.BusylightManager
         }
 
 
-        private static void ShowProgram()
+        internal static void ShowProgram()
         {
             BLPropertyBase.dispatcher.Invoke(() =>
             {

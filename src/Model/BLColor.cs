@@ -2,8 +2,6 @@ using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using BLLIGHTNS;
-using CustomExtensions;
 
 namespace melsaTor.Model
 {

@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using melsaTor.Controls;
 using Microsoft.Office.Interop.Outlook;
-using BLLIGHTNS;
 using melsaTor.BusylightManager;
 using melsaTor.Properties;
 
