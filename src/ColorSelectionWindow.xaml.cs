@@ -39,13 +39,5 @@ namespace melsaTor
             hotkey.color = hotkey.newcolor;
             DialogResult = true;
         }
-
-        /// <summary>
-        /// The sliders lit the device directly, so the light goes back to the current status.
-        /// </summary>
-        private void Window_Closed(object sender, EventArgs e)
-        {
-            BusylightManager.BusylightManager.RestoreLastBLState();
-        }
     }
 }

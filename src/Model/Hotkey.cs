@@ -176,9 +176,7 @@ namespace melsaTor.Model
             {
                 _pressedkeys.Add(key);
             }
-            // These names differ in case from the pressedkeys property, so a binding to
-            // pressedkeys may not refresh from this notification.
-            RaisePropertyChanged("PressedKeys");
+            RaisePropertyChanged("pressedkeys");
             RaisePropertyChanged("ButtonsPressed");
 
         }
@@ -357,7 +355,7 @@ namespace melsaTor.Model
                 }
             }
             SaveToRegistry();
-            RaisePropertyChanged("PressedKeys");
+            RaisePropertyChanged("pressedkeys");
             RaisePropertyChanged("ButtonsPressed");
             RaisePropertyChanged("IsSuccessFullRegistered");
         }

@@ -156,7 +156,7 @@ namespace melsaTor.ViewModel
 
         public static void AddNewHotKey()
         {
-            hotkeys.Add(new Hotkey());
+            hotkeys.Add(new Hotkey() { label = melsaTor.Properties.Resources.label_New_Hotkeys });
         }
 
         /// <summary>
