@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Runtime.InteropServices;
 using System.Text;
+using melsaTor.ViewModel;
 
 namespace melsaTor
 {
@@ -11,9 +12,6 @@ namespace melsaTor
     /// </summary>
     internal static class Win32Helper
     {
-        private const int WM_COPYDATA = 0x004A;
-        // The id ViewModelHotKeys.MessageHandler_MessageReceived treats as this program's own.
-        private const int TokuandoSDKId = 35209;
         private const uint SMTO_ABORTIFHUNG = 0x0002;
         private const uint BroadcastTimeout = 200;
         private const int NERR_Success = 0;
@@ -69,7 +67,7 @@ namespace melsaTor
             {
                 Marshal.Copy(data, 0, buffer, data.Length);
                 COPYDATASTRUCT cds = new COPYDATASTRUCT();
-                cds.dwData = (IntPtr)TokuandoSDKId;
+                cds.dwData = (IntPtr)ViewModelHotKeys.HotkeyRequestId;
                 cds.cbData = (IntPtr)data.Length;
                 cds.lpData = buffer;
                 uint ownProcessId = (uint)Process.GetCurrentProcess().Id;
@@ -82,7 +80,7 @@ namespace melsaTor
                     {
                         // A hung or slow window is skipped, so one client cannot block the status.
                         IntPtr result;
-                        SendMessageTimeout(hWnd, WM_COPYDATA, (IntPtr)TokuandoSDKId, ref cds,
+                        SendMessageTimeout(hWnd, ViewModelHotKeys.WM_COPYDATA, (IntPtr)ViewModelHotKeys.HotkeyRequestId, ref cds,
                             SMTO_ABORTIFHUNG, BroadcastTimeout, out result);
                     }
                     return true;

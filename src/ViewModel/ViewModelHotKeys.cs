@@ -24,10 +24,10 @@ namespace melsaTor.ViewModel
     public class ViewModelHotKeys
     {
         private const int WM_HOTKEY = 0x0312;
-        private const int WM_COPYDATA = 0x004A;
+        internal const int WM_COPYDATA = 0x004A;
         private const int WM_USER = 0x0400;
         private const int WM_SETTINGCHANGE = 0x001A;
-        private const int HotkeyRequestId = 35209;
+        internal const int HotkeyRequestId = 35209;
 
         internal static MessageHandler messageHandler = new MessageHandler();
 
