@@ -73,6 +73,8 @@ namespace melsaTor
             get { return actualcolor; }
             set
             {
+                // Frozen, so the UI thread may use a brush that a worker thread made.
+                value.Freeze();
                 actualcolor = value;
                 RaiseStaticPropertyChanged("ActualColor");
             }
