@@ -19,7 +19,7 @@ namespace melsaTor
     public partial class BLOutlookIntegration
     {
         public static event EventHandler<PropertyChangedEventArgs> StaticPropertyChanged;
-        static DispatcherTimer OutlookTimer = new DispatcherTimer();
+        static DispatcherTimer OutlookTimer = new DispatcherTimer(DispatcherPriority.Background, BLPropertyBase.dispatcher);
         //
         // Outlook vars
         //
@@ -232,8 +232,8 @@ namespace melsaTor
 
         internal static void Start()
         {
-            // Setup runs on a worker task. The timer is a DispatcherTimer, and its ticks go to the
-            // dispatcher of the thread that created it.
+            // Setup runs on a worker task. The timer is a DispatcherTimer made for the UI thread's
+            // dispatcher, so its ticks run there.
             Task.Factory.StartNew(() =>
             {
                 // A_Initialize must run before outlookApplication is used to subscribe NewMailEx
