@@ -13,8 +13,7 @@ namespace melsaTor.COMServer
 
     /// <summary>
     /// The object COM clients get from the server. The GUID is the CLSID that ExeCOMServer
-    /// registers. Each instance holds a server lock from construction until it is finalized, so
-    /// the server quits once every object is released and collected.
+    /// registers.
     /// </summary>
     [ComVisible(true)]
     [Guid("0E52FED9-6FFE-4037-833E-57C838622203")]
@@ -23,16 +22,6 @@ namespace melsaTor.COMServer
     public class ApplicationObject : IApplicationObject
     {
         private float fField = 0;
-
-        public ApplicationObject()
-        {
-            ExeCOMServer.Instance.Lock();
-        }
-
-        ~ApplicationObject()
-        {
-            ExeCOMServer.Instance.Unlock();
-        }
 
         /// <summary>
         /// Raised before FloatProperty changes; the name must match the event interface's member.
