@@ -32,6 +32,7 @@ namespace melsaTor.Controls
         private void UserControl_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             ((MainWindow)DataContext).SelectionChanged += Bl_MenuControl_SelectionChanged;
+            Bl_MenuControl_SelectionChanged();
         }
 
         private void Bl_MenuControl_SelectionChanged()
