@@ -270,7 +270,7 @@ namespace melsaTor.BusylightManager
             foreach (Priority p in sortedprios)
             {
                 if (p.enabled && p.sender.ToLower() == datasource.ToLower() &&
-                        (p.eventtype == null || p.eventtype.ToLower() == eventtype.ToLower()) &&
+                        (p.eventtype == null || string.IsNullOrEmpty(eventtype) || p.eventtype.ToLower() == eventtype.ToLower()) &&
                         (p.eventnames.Count == 0 || p.eventnames.Contains(eventname)))
                 {
 
@@ -528,13 +528,19 @@ namespace melsaTor.BusylightManager
         internal static void ExternalMessageReceived(string message)
         {
             Logger.WriteLine("BusylightManager_ExternalMessageReceived: Message is [" + message + "]");
-            commandqueue.Enqueue(message);
+            lock (commandqueue)
+            {
+                commandqueue.Enqueue(message);
+            }
         }
 
         internal static void ExternalMessageReceived(HttpListenerContext message)
         {
             Logger.WriteLine("BusylightManager_ExternalMessageReceived: Url is [" + message.Request.Url?.ToString()+ "]");
-            commandqueue.Enqueue(message);
+            lock (commandqueue)
+            {
+                commandqueue.Enqueue(message);
+            }
         }
 
         internal static void processqueue ()
@@ -543,7 +549,11 @@ namespace melsaTor.BusylightManager
             {
                 if (commandqueue.Count > 0)
                 {
-                    Object element = commandqueue.Dequeue();
+                    Object element;
+                    lock (commandqueue)
+                    {
+                        element = commandqueue.Dequeue();
+                    }
                     if (element.GetType() == typeof(string))
                     {
                         processExternalMessage((string)element);
@@ -659,6 +669,14 @@ namespace melsaTor.BusylightManager
             catch (Exception e)
             {
                 Logger.WriteLine("BusylightManager_processExternalMessage: Exception" + e);
+                try
+                {
+                    HttpServer.HttpServer.SendResponse(context, "{ \"response\": \"GENERAL ERROR\"}");
+                }
+                catch (Exception)
+                {
+                    context.Response.Abort();
+                }
             }
 
         }
@@ -701,6 +719,7 @@ namespace melsaTor.BusylightManager
                     if (!(received.deviceindex < devices.Count()))
                     {
                         response = "{ \"response\": \"Device Index not found\"}";
+                        return response;
                     }
                     else
                     {
@@ -1108,6 +1127,11 @@ namespace melsaTor.BusylightManager
                                 maxalertprio = el.prio;
                             }
                         }
+                    }
+                    // Without an alert prio the new one goes on top
+                    if (maxalertprio == Int32.MaxValue)
+                    {
+                        maxalertprio = 0;
                     }
                     // Increase all below alert
                     foreach (Priority el in sortedprios)

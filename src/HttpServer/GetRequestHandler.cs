@@ -19,14 +19,15 @@ namespace melsaTor.HttpServer
 
         static string mydatasource = "HTTP";
         /// <summary>
-        /// Loopback callers skip the token check. Other callers must send a matching token as an
-        /// accesstoken or http_token query value, or as an http_token header.
+        /// Loopback callers skip the token check unless a web page sent the request (it carries an
+        /// Origin header). Other callers must send a matching token as an accesstoken or
+        /// http_token query value, or as an http_token header.
         /// </summary>
         internal static string Process(NameValueCollection parameters, IPAddress remoteaddress, NameValueCollection Headers)
         {
 
             string retVal = "{ \"response\": \"OK\"}";
-            if (!IPAddress.IsLoopback(remoteaddress))
+            if (!IPAddress.IsLoopback(remoteaddress) || Headers.Get("Origin") != null)
             {
                 var tokenparams = parameters.GetValues("accesstoken");
                 if (tokenparams == null)
@@ -66,8 +67,8 @@ namespace melsaTor.HttpServer
                 mypath = pathparams[0];
             }
 
-            // A valid deviceindex overrides path. An invalid one sets an error response but
-            // processing continues, so the action still runs on the previous path.
+            // A valid deviceindex overrides path. An invalid one is answered with an error and the
+            // action does not run.
             var deviceindexparams = parameters.GetValues("deviceindex");
             if (deviceindexparams != null)
             {
@@ -81,12 +82,12 @@ namespace melsaTor.HttpServer
                     }
                     else
                     {
-                        retVal = "{ \"response\": \"Device Index not found\"}";
+                        return "{ \"response\": \"Device Index not found\"}";
                     }
                 }
                 else
                 {
-                    retVal = "{ \"response\": \"Device Index not found\"}";
+                    return "{ \"response\": \"Device Index not found\"}";
                 }
             }
 

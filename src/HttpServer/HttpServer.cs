@@ -17,7 +17,6 @@ namespace melsaTor.HttpServer
         private bool run = false;
         private int count = 0;
 
-        private static WebSocket webSocket;
         private static Dictionary<string, WebSocket> wslist = new Dictionary<string, WebSocket>();
 
         internal bool IsRunning { get { return run; } }
@@ -53,9 +52,10 @@ namespace melsaTor.HttpServer
 
         private void ListenerCallback(IAsyncResult result)
         {
+            HttpListenerContext context = null;
             try
             {
-                HttpListenerContext context = listener.EndGetContext(result);
+                context = listener.EndGetContext(result);
                 string rslt = "OK";
                 HttpListenerRequest request = context.Request;
 
@@ -94,7 +94,8 @@ namespace melsaTor.HttpServer
                 {
                     bool postok = true;
 
-                    if (!IPAddress.IsLoopback(request.RemoteEndPoint.Address))
+                    // Loopback callers need no token unless a web page sent the request.
+                    if (!IPAddress.IsLoopback(request.RemoteEndPoint.Address) || request.Headers["Origin"] != null)
                     {
                         string token;
                         token = request.Headers.Get("http_token");
@@ -148,11 +149,21 @@ namespace melsaTor.HttpServer
                         context.Response.AddHeader("Access-Control-Allow-Headers", "http_token");
                         SendResponse(context, "");
                     }
+                    else
+                    {
+                        context.Response.Close();
+                    }
+                }
+                else
+                {
+                    context.Response.StatusCode = (int)HttpStatusCode.MethodNotAllowed;
+                    context.Response.Close();
                 }
             }
             catch (Exception ex)
             {
                 Logger.WriteLine("Exception: " + ex);
+                context?.Response.Abort();
             }
         }
 
@@ -175,7 +186,7 @@ namespace melsaTor.HttpServer
                 return;
             }
 
-            webSocket = webSocketContext.WebSocket;
+            WebSocket webSocket = webSocketContext.WebSocket;
             Add_to_wslist(webSocketContext.SecWebSocketKey, webSocket);
 
             try
@@ -240,33 +251,39 @@ namespace melsaTor.HttpServer
 
         private static void Add_to_wslist(string id, WebSocket ws)
         {
-            if (!wslist.ContainsKey(id))
+            lock (wslist)
             {
-                wslist.Add(id, ws);
-            }
-            else
-            {
-                if (wslist[id].State != WebSocketState.Open)
+                if (!wslist.ContainsKey(id))
                 {
-                    wslist[id] = ws;
+                    wslist.Add(id, ws);
                 }
-            }               
+                else
+                {
+                    if (wslist[id].State != WebSocketState.Open)
+                    {
+                        wslist[id] = ws;
+                    }
+                }
+            }
         }
         private static void Clean_wslist()
         {
-            List<string> wsrem = new List<string>();
-            foreach (string id in wslist.Keys)
+            lock (wslist)
             {
-                WebSocket ws;
-                ws = wslist[id];
-                if (ws.State != WebSocketState.Open)
+                List<string> wsrem = new List<string>();
+                foreach (string id in wslist.Keys)
                 {
-                    wsrem.Add(id);
+                    WebSocket ws;
+                    ws = wslist[id];
+                    if (ws.State != WebSocketState.Open)
+                    {
+                        wsrem.Add(id);
+                    }
                 }
-            }
-            foreach (string id in wsrem)
-            {                
-                wslist.Remove(id);
+                foreach (string id in wsrem)
+                {
+                    wslist.Remove(id);
+                }
             }
         }
 
@@ -278,11 +295,23 @@ namespace melsaTor.HttpServer
         {
             ArraySegment<byte> outputBuffer = new ArraySegment<byte>(Encoding.UTF8.GetBytes(message));
 
-            foreach (WebSocket webSocket in wslist.Values )
+            List<WebSocket> sockets;
+            lock (wslist)
+            {
+                sockets = wslist.Values.ToList();
+            }
+            foreach (WebSocket webSocket in sockets)
             {
                 if (webSocket.State == WebSocketState.Open)
                 {
-                    await webSocket.SendAsync(outputBuffer, WebSocketMessageType.Text, true, CancellationToken.None);                    
+                    try
+                    {
+                        await webSocket.SendAsync(outputBuffer, WebSocketMessageType.Text, true, CancellationToken.None);
+                    }
+                    catch (Exception e)
+                    {
+                        Logger.WriteLine("Websocket Exception: {0}", e);
+                    }
                 }
             }
         }
@@ -303,7 +332,10 @@ namespace melsaTor.HttpServer
         {
             run = false;
             listener.Abort();
-            wslist.Clear();
+            lock (wslist)
+            {
+                wslist.Clear();
+            }
         }
     }
 

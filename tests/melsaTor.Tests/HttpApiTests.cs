@@ -90,10 +90,27 @@ namespace melsaTor.Tests
             Assert.Contains("\"runningcommand\":{\"sender\":\"Outlook\",\"eventtype\":\"Presence\",\"eventname\":\"In a Meeting\"", json);
         }
 
-        [Fact]
-        public void EmptyPostIsAnswered()
+        [Theory]
+        [InlineData("", "No message sent!")]
+        [InlineData("{ not json", "{ \"response\": \"GENERAL ERROR\"}")]
+        public void EveryPostIsAnswered(string body, string expected)
         {
-            Assert.Equal("No message sent!", Post(""));
+            Assert.Equal(expected, Post(body));
+        }
+
+        [Fact]
+        public void PostFromAWebPageNeedsTheToken()
+        {
+            Assert.Equal(HttpStatusCode.Unauthorized, PostFromPage(null).StatusCode);
+            Assert.Contains("\"programname\":\"melsaTor\"", PostFromPage(BLPropertyBase.http_token).Content.ReadAsStringAsync().Result);
+        }
+
+        HttpResponseMessage PostFromPage(string token)
+        {
+            var request = new HttpRequestMessage(HttpMethod.Post, uri) { Content = new StringContent("{\"action\":\"about\"}") };
+            request.Headers.Add("Origin", "http://example.test");
+            if (token != null) request.Headers.Add("http_token", token);
+            return client.SendAsync(request).Result;
         }
 
         [Fact]

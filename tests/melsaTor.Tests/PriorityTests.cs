@@ -91,6 +91,7 @@ namespace melsaTor.Tests
         [Theory]
         [InlineData("http", "Presence", "Busy", 2)]      // sender case-insensitive, listed name
         [InlineData("HTTP", "Presence", "Away", 4)]      // name not listed: next rule, any type
+        [InlineData("HTTP", null, "Busy", 2)]            // no event type: any rule's type
         [InlineData("Outlook", "Presence", "Busy", 0)]   // only rule is disabled
         public void FindMyPriorityTakesTheFirstMatchingEnabledRule(string sender, string type, string name, int expected)
         {
