@@ -113,7 +113,7 @@ namespace melsaTor
                 object[] attrib;	// Array of all assembly attributes
                 // Reads the file version attribute, which can differ from the assembly version.
                 attrib = Assembly.GetExecutingAssembly().GetCustomAttributes(typeof(AssemblyFileVersionAttribute), true);
-                if ((attrib != null) && (attrib[0] != null))
+                if ((attrib != null) && (attrib.Length > 0) && (attrib[0] != null))
                 {
                     l_strAssemblyFileVersion = (attrib[0] as AssemblyFileVersionAttribute).Version;
                 }

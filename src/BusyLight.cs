@@ -21,11 +21,11 @@ namespace melsaTor
             int percentaged_green;
             int percentaged_red;
 
-            // Example: 255 * 100 / 256 = 99, so full intensity maps to 99, not 100. Integer
-            // division truncates.
-            percentaged_red = colorcode.R * 100 / 256;      // convert red to percent on 256 Bit base
-            percentaged_green = colorcode.G * 100 / 256;    // convert green to percent on 256 Bit base
-            percentaged_blue = colorcode.B * 100 / 256;     // convert blue to percent on 256 Bit base
+            // Example: 255 * 100 / 255 = 100, so full intensity maps to 100. Integer division
+            // truncates.
+            percentaged_red = colorcode.R * 100 / 255;      // convert red to percent of 255
+            percentaged_green = colorcode.G * 100 / 255;    // convert green to percent of 255
+            percentaged_blue = colorcode.B * 100 / 255;     // convert blue to percent of 255
 
             newvalue = new Tuple<int, int, int> (percentaged_red, percentaged_green, percentaged_blue );
 

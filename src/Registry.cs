@@ -351,8 +351,7 @@ namespace melsaTor
             {
                 extrapath = @"\" + path;
             }
-            // KeyExists treats regString as the parent and path as the child name to find.
-            if (KeyExists(regString, path))
+            if (PathExists(Microsoft.Win32.Registry.CurrentUser, regString + extrapath))
             {
                 RegistryKey rk = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(regString + extrapath, false);
                 if (rk != null)
@@ -611,62 +610,62 @@ namespace melsaTor
         /// </summary>
         public static void SetStringValue(string name, string value)
         {
-            RegistryKey rk = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(regString);
-            rk.SetValue(name, value, RegistryValueKind.String);
+            using (RegistryKey rk = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(regString))
+                rk.SetValue(name, value, RegistryValueKind.String);
         }
 
         public static void SetStringValue(string subkey, string name, string value)
         {
-            RegistryKey rk = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(regString + @"\" + subkey);
-            rk.SetValue(name, value, RegistryValueKind.String);
+            using (RegistryKey rk = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(regString + @"\" + subkey))
+                rk.SetValue(name, value, RegistryValueKind.String);
         }
 
         public static void SetDwordValue(string name, int value)
         {
-            RegistryKey rk = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(regString);
-            rk.SetValue(name, value, RegistryValueKind.DWord);
+            using (RegistryKey rk = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(regString))
+                rk.SetValue(name, value, RegistryValueKind.DWord);
         }
 
         public static void SetDwordValue(string subkey, string name, int value)
         {
-            RegistryKey rk = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(regString + @"\" + subkey);
-            rk.SetValue(name, value, RegistryValueKind.DWord);
+            using (RegistryKey rk = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(regString + @"\" + subkey))
+                rk.SetValue(name, value, RegistryValueKind.DWord);
         }
 
 
         public static void DeleteValue(string subkey, string name)
         {
-            RegistryKey rk = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(regString + @"\" + subkey);
-            // Throws if the value does not exist.
-            rk.DeleteValue(name);
+            using (RegistryKey rk = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(regString + @"\" + subkey))
+                // Throws if the value does not exist.
+                rk.DeleteValue(name);
         }
 
         public static void SetStringListValue(string name, string[] value)
         {
-            RegistryKey rk = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(regString);
-            rk.SetValue(name, value, RegistryValueKind.MultiString);
+            using (RegistryKey rk = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(regString))
+                rk.SetValue(name, value, RegistryValueKind.MultiString);
         }
 
         public static void SetStringListValue(string subkey, string name, string[] value)
         {
-            RegistryKey rk = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(regString + @"\" + subkey);
-            rk.SetValue(name, value, RegistryValueKind.MultiString);
+            using (RegistryKey rk = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(regString + @"\" + subkey))
+                rk.SetValue(name, value, RegistryValueKind.MultiString);
         }
 
         public static void RemoveKey(string subkey, string keyname)
         {
             if (!string.IsNullOrEmpty(keyname))
             {
-                RegistryKey rk = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(regString + @"\" + subkey);
-                // Passing false means a missing subkey is not an error.
-                rk.DeleteSubKeyTree(keyname, false);
+                using (RegistryKey rk = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(regString + @"\" + subkey))
+                    // Passing false means a missing subkey is not an error.
+                    rk.DeleteSubKeyTree(keyname, false);
             };
         }
 
         public static void CreateKey(string path, string keyname)
         {
-            RegistryKey rk = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(regString + @"\" + path);
-            rk.CreateSubKey(keyname);
+            using (RegistryKey rk = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(regString + @"\" + path))
+                rk.CreateSubKey(keyname).Close();
         }
 
         enum RegWow64Options
@@ -718,11 +717,12 @@ namespace melsaTor
                     break;
             }
 
-            // The base key is never disposed here; only the returned subkey reaches the caller.
-            RegistryKey baseKey = RegistryKey.OpenBaseKey(hive, view);  // use ViewRegistry32 or ViewRegistry64 to force running in 32-bit or 64-bit mode or _Default for default
-
-            // Returns null when the subkey does not exist.
-            return baseKey.OpenSubKey(subKeyName, writable);
+            // The base key is closed here; only the returned subkey reaches the caller.
+            using (RegistryKey baseKey = RegistryKey.OpenBaseKey(hive, view))  // use ViewRegistry32 or ViewRegistry64 to force running in 32-bit or 64-bit mode or _Default for default
+            {
+                // Returns null when the subkey does not exist.
+                return baseKey.OpenSubKey(subKeyName, writable);
+            }
         }
         internal static string WindowsVersion()
         {

@@ -15,9 +15,8 @@ namespace melsaTor
 
         public int GetHashCode(string obj)
         {
-            // This hash is case-sensitive and so is inconsistent with Equals; it is fine only for
-            // linear searches such as Contains, not for hashed collections.
-            return obj.GetHashCode();
+            // Strings that differ only in case get the same hash, as Equals holds them equal.
+            return StringComparer.OrdinalIgnoreCase.GetHashCode(obj);
         }
     }
 }

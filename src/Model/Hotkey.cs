@@ -49,9 +49,8 @@ namespace melsaTor.Model
                 }
                return retVal;
             }
-            // Setting a model always stores a clip value, so a hotkey that once had a sound never
-            // returns to null this way.
-            set { busylightsound = value.SoundClip; }
+            // Setting no model stores no sound.
+            set { busylightsound = value?.SoundClip; }
         }
 
 
@@ -79,9 +78,9 @@ namespace melsaTor.Model
         /// </summary>
         public override int GetHashCode()
         {
-            // XOR lets different combinations collide, for example modifier 0x02 with keycode 0x41
-            // gives the same value as modifier 0x03 with keycode 0x40 on the same window.
-            return (int)modifier ^ (int)keycode ^ hWnd.ToInt32();
+            // The modifier sits above the keycode's byte, so each combination on a window has its
+            // own id.
+            return ((int)modifier << 8) ^ (int)keycode ^ hWnd.ToInt32();
         }
 
         public bool IsSuccessFullRegistered { get; set; }
@@ -260,8 +259,7 @@ namespace melsaTor.Model
         }
 
         /// <summary>
-        /// Win is never derived from pressed keys here, so a captured combination can hold only
-        /// Ctrl, Alt and Shift.
+        /// A captured combination can hold Ctrl, Alt, Shift and Win.
         /// </summary>
         public byte GetModifierFromKeylist(ObservableCollection<Key> pressedkeys)
         {
@@ -283,6 +281,10 @@ namespace melsaTor.Model
                     case Key.RightShift:
                         mod = (byte)(mod | Hotkey.SHIFT);
                         break;
+                    case Key.LWin:
+                    case Key.RWin:
+                        mod = (byte)(mod | Hotkey.WIN);
+                        break;
                     default:
                         break;
                 }
@@ -303,9 +305,9 @@ namespace melsaTor.Model
             foreach (var key in pressedkeys)
             {
                 // LeftShift through RightAlt is the contiguous WPF range covering Shift, Ctrl and
-                // Alt, and System stands for Alt.
+                // Alt, and System stands for Alt. LWin and RWin are the Win modifier.
                 if ((key >= Key.LeftShift && key <= Key.RightAlt) ||
-                 key == Key.System)
+                 key == Key.System || key == Key.LWin || key == Key.RWin)
                 {
                     continue;
                 }
@@ -330,6 +332,7 @@ namespace melsaTor.Model
 
                     // Unregistering must happen while modifier and keycode still hold the old
                     // values, because the id is computed from them.
+                    bool active = this.Active;
                     if (this.UnRegisterHotKey())
                     {
 
@@ -340,8 +343,9 @@ namespace melsaTor.Model
                     keycode = key;
                     RaisePropertyChanged("ActiveHotKey");
 
-                    // This also sets Active to false, so RegisterHotKey returns false here and the
-                    // new combination is not registered until IsActive is set to true again.
+                    // UnRegisterHotKey cleared Active; an active hotkey registers its new
+                    // combination.
+                    this.Active = active;
                     if (this.RegisterHotKey())
                     {
                     }
@@ -351,6 +355,8 @@ namespace melsaTor.Model
                 }
                 else
                 {
+                    RaisePropertyChanged("pressedkeys");
+                    RaisePropertyChanged("ButtonsPressed");
                     return;
                 }
             }

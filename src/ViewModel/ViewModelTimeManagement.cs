@@ -460,11 +460,11 @@ namespace melsaTor.ViewModel
         }
 
         /// <summary>
-        /// A start request is ignored while an earlier cancellation is still pending.
+        /// A start request is ignored while the timer runs or is still being cancelled.
         /// </summary>
         private void Start()
         {
-            if (!worker.CancellationPending)
+            if (!worker.IsBusy)
                 worker.RunWorkerAsync();
         }
 

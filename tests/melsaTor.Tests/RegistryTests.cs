@@ -52,6 +52,14 @@ namespace melsaTor.Tests
         }
 
         [Fact]
+        public void HotkeySubkeysAreListed()
+        {
+            Microsoft.Win32.Registry.CurrentUser.CreateSubKey(Settings + @"\" + Name + @"\busy").Close();
+
+            Assert.Equal(new[] { "busy" }, Registry.GetHotKeysSubkeyList(Name));
+        }
+
+        [Fact]
         public void HttpTokenIsCreatedOnceAndKept()
         {
             using (RegistryKey k = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(Settings))
