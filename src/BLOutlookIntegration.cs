@@ -43,14 +43,14 @@ namespace melsaTor
                     // queued.
                     if (last_Newmail_Timestamp.AddSeconds(3) < DateTime.Now)
                     {
+                        // The timestamp is set before the task starts, so a second event right
+                        // after this one fails the 3 second check.
+                        last_Newmail_Timestamp = DateTime.Now;
                         //  Busylight-Script-SDK is not reentrant
                         //  We cannot send a new blink sequence to same busylight while a running sequence is not finished.
                         //  Solution here is to run the blink-notifcation in a separate task with a delay of 3 seconds
                         Task.Factory.StartNew(() =>
                         {
-                            // The timestamp is set inside the task, so two events arriving before
-                            // the task runs can both pass the 3 second check.
-                            last_Newmail_Timestamp = DateTime.Now;
                             BusylightManager.BusylightManager.Jingle("Outlook", "Notification", "New Mail", newmailcolorproperty.blcolor, null, (int)newmailsoundproperty.JingleClip.GetValueOrDefault(), BLProperties.ActualBusylightVolume, "");
                             // Duration is read in seconds, default 2, and the light stays on that
                             // long before the "Outlook" session is logged out.
@@ -350,11 +350,11 @@ namespace melsaTor
                             BusylightManager.BusylightManager.Light("Outlook", "Presence", "In a Meeting", in_a_meeting_colorproperty.blcolor, in_a_meeting_colorproperty.background.Color.ToString(), "");
                         }
                     }
-                    else
+                    else if (BusylightManager.BusylightManager.FindMyHighestRunningPriority("Outlook", "Presence", "In a Meeting") != null)
                     {
-                        // No busy appointment is running now, so the "Outlook" session is logged
-                        // out. This also clears a reminder jingle still playing.
-                        BusylightManager.BusylightManager.Logout("Outlook");
+                        // No busy appointment is running now, so a shown "In a Meeting" presence is
+                        // switched off. A reminder jingle still playing stays.
+                        BusylightManager.BusylightManager.Off("Outlook", "Presence", "In a Meeting");
                     }
                 }
                 catch (System.Exception ex)
@@ -389,10 +389,11 @@ namespace melsaTor
                         // Keeps the UI responsive while the COM items are walked one at a time.
                         MainWindow.DoEvents();
 
-                        // Each GlobalAppointmentID is announced at most once per run. The list is
-                        // never cleared, so the occurrences of a recurring series share one ID and
-                        // only the first one fires.
-                        if (!shownappts.Contains(item.GlobalAppointmentID))
+                        // Each appointment is announced at most once per run. The occurrences of a
+                        // recurring series share one GlobalAppointmentID, so their start tells them
+                        // apart.
+                        string apptkey = item.GlobalAppointmentID + " " + item.Start.ToString("o");
+                        if (!shownappts.Contains(apptkey))
                         {
                             bool recexception = false;
                             if (item.ReminderSet)
@@ -405,16 +406,20 @@ namespace melsaTor
                                     {
                                         try
                                         {
-                                            // This is only a probe. If today's occurrence cannot
-                                            // be fetched, the item is skipped as probably deleted.
-                                            AppointmentItem ai = rp.GetOccurrence(DateTime.Now.Date);
+                                            // This is only a probe. If this occurrence cannot be
+                                            // fetched at its start, the item is skipped as probably
+                                            // deleted.
+                                            AppointmentItem ai = rp.GetOccurrence(item.Start);
+                                            Marshal.ReleaseComObject(ai);
                                         }
                                         catch (System.Exception e)
                                         {
                                             Logger.WriteLine($"Exception in Outlook GetOccurrence, probably deleted item. {e}");
                                             recexception = true;
                                         }
+                                        Marshal.ReleaseComObject(rp);
                                     }
+                                    Marshal.ReleaseComObject(i);
                                 }
                                 if (!recexception)
                                 {
@@ -424,11 +429,11 @@ namespace melsaTor
 
                                     if (DateTime.Now > showreminder)
                                     {
-                                        Logger.WriteLine("Adding " + item.GlobalAppointmentID + " to shownappts.");
+                                        Logger.WriteLine("Adding " + apptkey + " to shownappts.");
                                         // The ID is recorded before the throttle check. A reminder
                                         // suppressed by the 3 second gate is therefore never
                                         // retried.
-                                        shownappts.Add(item.GlobalAppointmentID);
+                                        shownappts.Add(apptkey);
                                         Logger.WriteLine("Start Busylight notification for appointment " + item.GlobalAppointmentID);
 
                                         // Busylight-Script-SDK is not reentrant.
@@ -485,8 +490,9 @@ namespace melsaTor
                     return null;
                 }
             }
-            catch
+            catch (System.Exception ex)
             {
+                Logger.WriteLine($"Exception in Outlook GetReminderAppointmentsInRange: {ex}");
                 return null;
             }
         }
@@ -500,12 +506,10 @@ namespace melsaTor
                 Items outlookItems = folder.Items;
                 outlookItems.IncludeRecurrences = true;
                 Items filteredItems = outlookItems.Restrict(filter);
-                int cf = filteredItems.Count;
-                // COM collections are 1-based, so the index runs from Count down to 1.
-                for (int cc = cf; cc > 0; cc--)
+                // With recurrences included Count is not valid, so the items are enumerated.
+                foreach (AppointmentItem item in filteredItems)
                 {
                     MainWindow.DoEvents();
-                    AppointmentItem item = (AppointmentItem)filteredItems[cc];
                     Logger.WriteLine("Appointment Subject: " + item.Subject + "  Start: " + item.Start.ToString() +
                         " End: " + item.End.ToString() + " Recurring: " + item.IsRecurring.ToString() + " Busystatus: " + decodebusy((int)item.BusyStatus) + " Global ID: " + item.GlobalAppointmentID);
                     if (item.IsRecurring)
