@@ -32,7 +32,7 @@ namespace melsaTor
         private static List<string> shownappts = new List<string>();
         
 
-        private static void A_NewMail()
+        private static void OutlookApplication_NewMail()
         {
             if (BLProperties.outlook_enabled)
             {
@@ -236,15 +236,15 @@ namespace melsaTor
             // dispatcher, so its ticks run there.
             Task.Factory.StartNew(() =>
             {
-                // A_Initialize must run before outlookApplication is used to subscribe NewMailEx
+                // Initialize must run before outlookApplication is used to subscribe NewMailEx
                 // below.
-                A_Initialize();
+                Initialize();
                 // Calendar polling runs every 15 seconds. Reminders and meeting state can
                 // therefore lag by up to that long.
                 OutlookTimer.Interval = new TimeSpan(0, 0, 15); // run every 15 seconds
                 OutlookTimer.Tick += new EventHandler(OutlookTimer_Tick);
                 OutlookTimer.Start();
-                outlookApplication.NewMailEx += new ApplicationEvents_11_NewMailExEventHandler(A_NewMailEx);
+                outlookApplication.NewMailEx += new ApplicationEvents_11_NewMailExEventHandler(OutlookApplication_NewMailEx);
             });
         }
 
@@ -267,7 +267,7 @@ namespace melsaTor
         /// The argument is used as one entry ID. If it is not a mail item, the cast throws and the
         /// code tries to read it as an appointment.
         /// </summary>
-        private static void A_NewMailEx(string EntryIDCollection)
+        private static void OutlookApplication_NewMailEx(string EntryIDCollection)
         {
             NameSpace mapi = outlookApplication.GetNamespace("MAPI");
             MailItem mail = null;
