@@ -104,10 +104,10 @@ namespace melsaTor.BusylightManager
                     eventtype.IsAlertPriority =
                         Registry.GetDwordValue(BLS_Regkey + "\\" + DataSourceName + "\\" + eventsource,
                             "IsAlertPriority", 0) > 0;
-                    bool storevalueexists;
-                    // The existence flag is ignored, so a missing list is taken exactly as the
-                    // registry helper returns it.
-                    eventtype.EventNames = Registry.GetStringList(BLS_Regkey + "\\" + DataSourceName + "\\" + eventsource, "eventnames", out storevalueexists).ToList();
+                    bool readonlymode;
+                    // The read-only flag is ignored; the list is taken exactly as the registry
+                    // helper returns it.
+                    eventtype.EventNames = Registry.GetStringList(BLS_Regkey + "\\" + DataSourceName + "\\" + eventsource, "eventnames", out readonlymode).ToList();
                     eventnames.Add(eventsource, eventtype);
                 }
             }

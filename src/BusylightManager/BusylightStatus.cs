@@ -18,10 +18,10 @@ namespace melsaTor.BusylightManager
     {
         public BusylightCommand? ActualBusylightCommand
         {
-            get => ai;
+            get => _ActualBusylightCommand;
             set
             {
-                ai = value;
+                _ActualBusylightCommand = value;
             }
         }
         /// <summary>
@@ -41,7 +41,7 @@ namespace melsaTor.BusylightManager
         public int ActualBusylightJingleSound { get; set; } = 0;
 
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private BusylightCommand? ai = null;
+        private BusylightCommand? _ActualBusylightCommand = null;
 
         public byte ActualRepeatSteps { get; set; } = 0;
         public string ActualBusylightFlashColor { get; set; } = "#000000";

@@ -101,8 +101,8 @@ namespace melsaTor.Controls
 
         internal static string GetHubColorValue(string label, string valname, string defaultvalue)
         {
-            bool retvalue;
-            return (string)Registry.GetValue("HubColors\\" + label, valname, defaultvalue, out retvalue);
+            bool readonlymode;
+            return (string)Registry.GetValue("HubColors\\" + label, valname, defaultvalue, out readonlymode);
         }
 
         private static SolidColorBrush String2Brush(string colorcode)

@@ -181,19 +181,19 @@ namespace melsaTor.Model
                 return;
             }
             
-            bool askednoone = true;
+            bool allchecked = true;
             foreach(CheckedListItems tmpCheckedListItem in availableevents)
             {
                 if(!tmpCheckedListItem.IsChecked)
                 {
-                    askednoone = false;
+                    allchecked = false;
                     break;
                 }
             }
 
 
             // This also covers an empty item list, which clears eventnames.
-            if(askednoone)
+            if(allchecked)
             {
                 this.eventnames.Clear();
             } else {
@@ -255,7 +255,7 @@ namespace melsaTor.Model
         {
             if (this.prio > 0)
             {
-                bool fallback;
+                bool readonlymode;
                 this.enabled = Registry.GetDwordValue("BusylightPriorities" + "\\" + this.prio.ToString(), "enabled", 1) > 0;
                 this.sender = Registry.GetStringValue("BusylightPriorities" + "\\" + this.prio.ToString(), "sender", "");
                 // A missing event type reads as "*", the stored form of any type, which maps to
@@ -267,7 +267,7 @@ namespace melsaTor.Model
                 {
                     this.eventtype = null;
                 }
-                this.eventnames = Registry.GetStringList("BusylightPriorities" + "\\" + this.prio.ToString(), "eventnames", out fallback);
+                this.eventnames = Registry.GetStringList("BusylightPriorities" + "\\" + this.prio.ToString(), "eventnames", out readonlymode);
             }
         }
 

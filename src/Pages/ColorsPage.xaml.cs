@@ -27,24 +27,24 @@ namespace melsaTor.Pages
             bl_Button localB = (bl_Button)sender;
             if (localB.BusylightColor != null)
             {
-                string k = localB.BusylightColor;
+                string busylightcolor = localB.BusylightColor;
                 // The WPF Color string has the form "#AARRGGBB" and is stored as the GUI colour.
-                string n = localB.NormalBackground.Color.ToString();
-                string l2 = localB.Label;
+                string guicolor = localB.NormalBackground.Color.ToString();
+                string label = localB.Label;
                 // The Off label logs the manual source out instead of lighting it. The choice is
                 // stored either way.
-                if (l2 == melsaTor.Properties.Resources.status_Off)
+                if (label == melsaTor.Properties.Resources.status_Off)
                 {
                     BusylightManager.BusylightManager.Logout("Manual Changer");
                 }
                 else
                 {
-                    BusylightManager.BusylightManager.Light("Manual Changer", "Color+Sound", l2, k, n, "");
+                    BusylightManager.BusylightManager.Light("Manual Changer", "Color+Sound", label, busylightcolor, guicolor, "");
                 }
 
-                BLProperties.ManualBusylightAction = l2;
-                BLProperties.ManualBusylightColor = k;
-                BLProperties.ManualBusylightGUIColor = n;
+                BLProperties.ManualBusylightAction = label;
+                BLProperties.ManualBusylightColor = busylightcolor;
+                BLProperties.ManualBusylightGUIColor = guicolor;
             }
         }
     }

@@ -27,8 +27,8 @@ namespace melsaTor.Pages
 
                 // Null here sends the click to the last branch, which plays the sound with default
                 // colours.
-                var not = BusylightManager.BusylightManager.FindMyPriority("Manual Changer", "Color+Sound", string.Empty);
-                if (not != null)
+                var manualprio = BusylightManager.BusylightManager.FindMyPriority("Manual Changer", "Color+Sound", string.Empty);
+                if (manualprio != null)
                 {
                     // IM1 and IM2 always play as a jingle with the current colours, whatever the
                     // volume.
@@ -37,8 +37,8 @@ namespace melsaTor.Pages
                         Logger.WriteLine("SoundPage - IM selected");
                         BusylightManager.BusylightManager.JingleAndColor("Manual Changer", "Color+Sound",
                             (string)localB.Tag,
-                            not.blstatus.ActualBusylightColor,
-                            not.blstatus.ActualGUIColor,
+                            manualprio.blstatus.ActualBusylightColor,
+                            manualprio.blstatus.ActualGUIColor,
                             localIndex,
                             BLProperties.ActualBusylightVolume, "");
                     }
@@ -49,16 +49,16 @@ namespace melsaTor.Pages
                         Logger.WriteLine("SoundPage - Sound selected");
                         // A running timed alert is first replaced by a plain light with the same
                         // event and colours, then the new alert starts.
-                        if (not.blstatus.ActualBusylightCommand == BusylightCommand.AlertSpecificTime)
+                        if (manualprio.blstatus.ActualBusylightCommand == BusylightCommand.AlertSpecificTime)
                             BusylightManager.BusylightManager.Light("Manual Changer", "Color+Sound",
-                               not.blstatus.ActualEventName,
-                               not.blstatus.ActualBusylightColor,
-                               not.blstatus.ActualGUIColor, "");
+                               manualprio.blstatus.ActualEventName,
+                               manualprio.blstatus.ActualBusylightColor,
+                               manualprio.blstatus.ActualGUIColor, "");
 
                         BusylightManager.BusylightManager.AlertSpecificTime("Manual Changer", "Color+Sound",
                             (string)localB.Tag,
-                            not.blstatus.ActualBusylightColor,
-                            not.blstatus.ActualGUIColor,
+                            manualprio.blstatus.ActualBusylightColor,
+                            manualprio.blstatus.ActualGUIColor,
                             localIndex,
                             BLProperties.ActualBusylightVolume, BLProperties.ringtonelengthproperty,"");
                             
@@ -68,8 +68,8 @@ namespace melsaTor.Pages
                         Logger.WriteLine("SoundPage - Color selected, No Sound selected");
                         // The colours are read before Logout, then relit under the label "Color"
                         // with no sound.
-                        string pcolor = not.blstatus.ActualBusylightColor;
-                        string ActualGUIColor = not.blstatus.ActualGUIColor;
+                        string pcolor = manualprio.blstatus.ActualBusylightColor;
+                        string ActualGUIColor = manualprio.blstatus.ActualGUIColor;
                         BusylightManager.BusylightManager.Logout("Manual Changer");
                         BusylightManager.BusylightManager.Light("Manual Changer", "Color+Sound", "Color", pcolor, ActualGUIColor, "");
                     }

@@ -132,18 +132,18 @@ namespace melsaTor.ViewModel
 
         private static String GetHotKeyValue(String label, String valname, String defaultvalue)
         {
-            Boolean IsValueSet;
+            Boolean readonlymode;
 
             // The stored value must be a string or null, or this cast throws.
-            return (String)Registry.GetValue("HotKeys" + @"\" + label, valname, defaultvalue, out IsValueSet);
+            return (String)Registry.GetValue("HotKeys" + @"\" + label, valname, defaultvalue, out readonlymode);
         }
 
         private static int GetHotKeyValue(String label, String valname, int defaultvalue)
         {
-            Boolean IsValueSet;
+            Boolean readonlymode;
             // The stored value must unbox as an int; a null or any other type makes this cast
             // throw.
-            return (int)Registry.GetValue("HotKeys" + @"\" + label, valname, defaultvalue, out IsValueSet);
+            return (int)Registry.GetValue("HotKeys" + @"\" + label, valname, defaultvalue, out readonlymode);
         }
 
         public static void DeleteHotkey(Hotkey todelete)
