@@ -180,7 +180,7 @@ namespace melsaTor.HttpServer
             }
             catch (Exception e)
             {
-                listenerContext.Response.StatusCode = 500;
+                listenerContext.Response.StatusCode = (int)HttpStatusCode.InternalServerError;
                 listenerContext.Response.Close();
                 Console.WriteLine("Exception: {0}", e);
                 return;

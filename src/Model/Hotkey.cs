@@ -80,7 +80,7 @@ namespace melsaTor.Model
         {
             // The modifier sits above the keycode's byte, so each combination on a window has its
             // own id.
-            return ((int)modifier << 8) ^ (int)keycode ^ hWnd.ToInt32();
+            return (modifier << 8) ^ keycode ^ hWnd.ToInt32();
         }
 
         public bool IsSuccessFullRegistered { get; set; }

@@ -63,16 +63,16 @@ namespace melsaTor.ViewModel
 
             icons.InitializeComponent();
 
-            // Eight defaults on consecutive key codes 49 to 56, all with modifier 2 and all
+            // Eight defaults on consecutive key codes 49 to 56, all with Ctrl and all
             // inactive. busylightcolor is the device colour, and color is the Icons brush as text.
-            hotkeys.Add(new Hotkey() { label = melsaTor.Properties.Resources.status_Available, color = GetCol(icons["Brush_Available"]), busylightcolor = "#006400", keycode = 49, modifier = 2, Active = false });
-            hotkeys.Add(new Hotkey() { label = melsaTor.Properties.Resources.status_Away, color = GetCol(icons["Brush_Away"]), busylightcolor = "#646400", keycode = 50, modifier = 2, Active = false });
-            hotkeys.Add(new Hotkey() { label = melsaTor.Properties.Resources.status_Busy, color = GetCol(icons["Brush_Busy"]), busylightcolor = "#640000", keycode = 51, modifier = 2, Active = false });
-            hotkeys.Add(new Hotkey() { label = melsaTor.Properties.Resources.status_DND, color = GetCol(icons["Brush_DND"]), busylightcolor = "#b400e1", keycode = 52, modifier = 2, Active = false });
-            hotkeys.Add(new Hotkey() { label = melsaTor.Properties.Resources.status_LTM, color = GetCol(icons["Brush_LTM"]), busylightcolor = "#ff2800", keycode = 53, modifier = 2, Active = false });
-            hotkeys.Add(new Hotkey() { label = melsaTor.Properties.Resources.status_Lunch, color = GetCol(icons["Brush_Lunch"]), busylightcolor = "#0000ff", keycode = 54, modifier = 2, Active = false });
-            hotkeys.Add(new Hotkey() { label = melsaTor.Properties.Resources.status_NAW, color = GetCol(icons["Brush_NAW"]), busylightcolor = "#ff203C", keycode = 55, modifier = 2, Active = false });
-            hotkeys.Add(new Hotkey() { label = melsaTor.Properties.Resources.status_Off, color = GetCol(icons["Brush_Off"]), busylightcolor = "#000000", keycode = 56, modifier = 2, Active = false });
+            hotkeys.Add(new Hotkey() { label = melsaTor.Properties.Resources.status_Available, color = GetCol(icons["Brush_Available"]), busylightcolor = "#006400", keycode = 49, modifier = CTRL, Active = false });
+            hotkeys.Add(new Hotkey() { label = melsaTor.Properties.Resources.status_Away, color = GetCol(icons["Brush_Away"]), busylightcolor = "#646400", keycode = 50, modifier = CTRL, Active = false });
+            hotkeys.Add(new Hotkey() { label = melsaTor.Properties.Resources.status_Busy, color = GetCol(icons["Brush_Busy"]), busylightcolor = "#640000", keycode = 51, modifier = CTRL, Active = false });
+            hotkeys.Add(new Hotkey() { label = melsaTor.Properties.Resources.status_DND, color = GetCol(icons["Brush_DND"]), busylightcolor = "#b400e1", keycode = 52, modifier = CTRL, Active = false });
+            hotkeys.Add(new Hotkey() { label = melsaTor.Properties.Resources.status_LTM, color = GetCol(icons["Brush_LTM"]), busylightcolor = "#ff2800", keycode = 53, modifier = CTRL, Active = false });
+            hotkeys.Add(new Hotkey() { label = melsaTor.Properties.Resources.status_Lunch, color = GetCol(icons["Brush_Lunch"]), busylightcolor = "#0000ff", keycode = 54, modifier = CTRL, Active = false });
+            hotkeys.Add(new Hotkey() { label = melsaTor.Properties.Resources.status_NAW, color = GetCol(icons["Brush_NAW"]), busylightcolor = "#ff203C", keycode = 55, modifier = CTRL, Active = false });
+            hotkeys.Add(new Hotkey() { label = melsaTor.Properties.Resources.status_Off, color = GetCol(icons["Brush_Off"]), busylightcolor = "#000000", keycode = 56, modifier = CTRL, Active = false });
 
             foreach (var sampleitem in hotkeys)
             {
@@ -196,10 +196,10 @@ namespace melsaTor.ViewModel
                 COPYDATASTRUCT cdata = (COPYDATASTRUCT)Marshal.PtrToStructure(e.msg.LParam, typeof(COPYDATASTRUCT));
 
                 // Empty payloads are skipped, but Result is still set to 1 below.
-                if (((IntPtr)cdata.cbData).ToInt32() > 0)
+                if (cdata.cbData.ToInt32() > 0)
                 {
-                    byte[] bData = new byte[((IntPtr)cdata.cbData).ToInt32()];
-                    Marshal.Copy(cdata.lpData, bData, 0, ((IntPtr)cdata.cbData).ToInt32());
+                    byte[] bData = new byte[cdata.cbData.ToInt32()];
+                    Marshal.Copy(cdata.lpData, bData, 0, cdata.cbData.ToInt32());
                     // ASCII decoding turns every byte above 127 into '?'.
                     char[] chars = Encoding.ASCII.GetChars(bData);
                     string command = new string(chars);

@@ -211,7 +211,7 @@ namespace melsaTor.ViewModel
         {
             get
             {
-                int tm = (int)melsaTor.Registry.GetDwordValue(RegistryKeyName, "worktimeminutes", 30);
+                int tm = melsaTor.Registry.GetDwordValue(RegistryKeyName, "worktimeminutes", 30);
                 var found = FindWorkMinute(tm);
                 return found;
             }
@@ -230,7 +230,7 @@ namespace melsaTor.ViewModel
             get
             {
                 // Break lengths are looked up in the work-minute list, where 5 and 15 are present.
-                int tm = (int)melsaTor.Registry.GetDwordValue(RegistryKeyName, "shortbreakminutes", 5);
+                int tm = melsaTor.Registry.GetDwordValue(RegistryKeyName, "shortbreakminutes", 5);
                 var found = FindWorkMinute(tm);
                 return found;
             }
@@ -246,7 +246,7 @@ namespace melsaTor.ViewModel
         {
             get
             {
-                int tm = (int)melsaTor.Registry.GetDwordValue(RegistryKeyName, "longbreakminutes", 15);
+                int tm = melsaTor.Registry.GetDwordValue(RegistryKeyName, "longbreakminutes", 15);
                 var found = FindWorkMinute(tm);
                 return found;
             }
@@ -328,7 +328,7 @@ namespace melsaTor.ViewModel
         {
             get
             {
-                int sound = (int)melsaTor.Registry.GetDwordValue(RegistryKeyName, "worksound", 0);
+                int sound = melsaTor.Registry.GetDwordValue(RegistryKeyName, "worksound", 0);
                 BusylightJingleModel model = FindBusylightJingleModel(sound);
                 return model;
             }
@@ -342,7 +342,7 @@ namespace melsaTor.ViewModel
         {
             get
             {
-                int sound = (int)melsaTor.Registry.GetDwordValue(RegistryKeyName, "shortbreaksound", 0);
+                int sound = melsaTor.Registry.GetDwordValue(RegistryKeyName, "shortbreaksound", 0);
                 BusylightJingleModel model = FindBusylightJingleModel(sound);
                 return model;
             }
@@ -356,7 +356,7 @@ namespace melsaTor.ViewModel
         {
             get
             {
-                int sound = (int)melsaTor.Registry.GetDwordValue(RegistryKeyName, "longbreaksound", 0);
+                int sound = melsaTor.Registry.GetDwordValue(RegistryKeyName, "longbreaksound", 0);
                 BusylightJingleModel model = FindBusylightJingleModel(sound);
                 return model;
             }
@@ -385,7 +385,7 @@ namespace melsaTor.ViewModel
         {
             get
             {
-                int sets = (int)melsaTor.Registry.GetDwordValue(RegistryKeyName, "numsets", 4);
+                int sets = melsaTor.Registry.GetDwordValue(RegistryKeyName, "numsets", 4);
                 TimeManagementSet model = FindTimeManagementSet(sets);
                 return model;
             }
