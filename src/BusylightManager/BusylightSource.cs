@@ -77,14 +77,12 @@ namespace melsaTor.BusylightManager
         public override string ToString()
         {
             string list = JsonConvert.SerializeObject(eventnames);
-            string ausgabe = string.Format("DataSourcename [{0}] Eventnames [{1}]", DataSourceName, list);
-            return ausgabe;
+            return string.Format("DataSourcename [{0}] Eventnames [{1}]", DataSourceName, list);
         }
 
         public string NameAndVersion()
         {
-            string result = $"{DataSourceName} Version: [{Version}]";
-            return result;
+            return $"{DataSourceName} Version: [{Version}]";
         }
 
         /// <summary>

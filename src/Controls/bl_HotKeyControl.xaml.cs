@@ -45,8 +45,7 @@ namespace melsaTor.Controls
 
         private void TxtNewHotKey_KeyDown(object sender, KeyEventArgs e)
         {
-            Key InputKey = e.Key;
-            ((Model.Hotkey)DataContext).AddKey(InputKey);
+            ((Model.Hotkey)DataContext).AddKey(e.Key);
             // Marking the key handled stops the TextBox from inserting it as text. The key goes
             // only to AddKey.
             e.Handled = true;

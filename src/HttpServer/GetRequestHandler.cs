@@ -218,8 +218,7 @@ namespace melsaTor.HttpServer
                         var prios = BusylightManager.BusylightManager.sortedprios;
                         // Uses Newtonsoft so that JsonIgnore on Priority keeps datasourceproperty,
                         // whose getter can modify the rule, out of the output.
-                        var tmpprio_json = JsonConvert.SerializeObject(prios, Formatting.None);
-                        retVal = tmpprio_json;
+                        retVal = JsonConvert.SerializeObject(prios, Formatting.None);
                         break;
                     case "busylightdevices":
                         BusylightHubDeviceResponse list = new BusylightHubDeviceResponse

@@ -78,8 +78,7 @@ namespace melsaTor.Model
         {
             get
             {
-                string gc = Color.FromRgb(corr(newred), corr(newgreen), corr(newblue)).ToString();
-                return gc;
+                return Color.FromRgb(corr(newred), corr(newgreen), corr(newblue)).ToString();
             }
         }
 

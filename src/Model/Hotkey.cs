@@ -60,8 +60,7 @@ namespace melsaTor.Model
         {
             get
             {
-                IntPtr hwnd = ViewModelHotKeys.messageHandler.WindowHandle;
-                return hwnd;
+                return ViewModelHotKeys.messageHandler.WindowHandle;
             }
         }
         public int id
@@ -118,8 +117,7 @@ namespace melsaTor.Model
                 {
                     keys += TranslateKey(key) + " ";
                 }
-                var keysresult = keys.Trim();
-                return keysresult;
+                return keys.Trim();
             }
         }
 
@@ -333,10 +331,7 @@ namespace melsaTor.Model
                     // Unregistering must happen while modifier and keycode still hold the old
                     // values, because the id is computed from them.
                     bool active = this.Active;
-                    if (this.UnRegisterHotKey())
-                    {
-
-                    }
+                    this.UnRegisterHotKey();
 
 
                     modifier = mod;
@@ -346,12 +341,7 @@ namespace melsaTor.Model
                     // UnRegisterHotKey cleared Active; an active hotkey registers its new
                     // combination.
                     this.Active = active;
-                    if (this.RegisterHotKey())
-                    {
-                    }
-                    else
-                    {
-                    }
+                    this.RegisterHotKey();
                 }
                 else
                 {

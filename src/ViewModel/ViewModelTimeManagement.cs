@@ -161,15 +161,13 @@ namespace melsaTor.ViewModel
         /// </summary>
         private TimeManagementMinute FindWorkMinute(int minutes)
         {
-            TimeManagementMinute foundminutes = null;
-
             foreach (TimeManagementMinute tmm in worktimelist)
             {
                 if (tmm.minutes == minutes)
                     return tmm;
             }
 
-            return foundminutes;
+            return null;
         }
 
         /// <summary>
@@ -178,15 +176,13 @@ namespace melsaTor.ViewModel
         /// </summary>
         internal static TimeManagementColor FindTimeManagementColor(string color)
         {
-            TimeManagementColor tmc = null;
-
             foreach (TimeManagementColor tmmc in colorlist)
             {
                 if (tmmc.name == color)
                     return tmmc;
             }
 
-            return tmc;
+            return null;
         }
 
         /// <summary>
@@ -212,8 +208,7 @@ namespace melsaTor.ViewModel
             get
             {
                 int tm = melsaTor.Registry.GetDwordValue(RegistryKeyName, "worktimeminutes", 30);
-                var found = FindWorkMinute(tm);
-                return found;
+                return FindWorkMinute(tm);
             }
             set
             {
@@ -231,8 +226,7 @@ namespace melsaTor.ViewModel
             {
                 // Break lengths are looked up in the work-minute list, where 5 and 15 are present.
                 int tm = melsaTor.Registry.GetDwordValue(RegistryKeyName, "shortbreakminutes", 5);
-                var found = FindWorkMinute(tm);
-                return found;
+                return FindWorkMinute(tm);
             }
             set
             {
@@ -247,8 +241,7 @@ namespace melsaTor.ViewModel
             get
             {
                 int tm = melsaTor.Registry.GetDwordValue(RegistryKeyName, "longbreakminutes", 15);
-                var found = FindWorkMinute(tm);
-                return found;
+                return FindWorkMinute(tm);
             }
             set
             {
@@ -265,8 +258,7 @@ namespace melsaTor.ViewModel
             get
             {
                 string color = melsaTor.Registry.GetStringValue(RegistryKeyName, "workcolor", "red");
-                var found = FindTimeManagementColor(color);
-                return found;
+                return FindTimeManagementColor(color);
             }
             set
             {
@@ -280,8 +272,7 @@ namespace melsaTor.ViewModel
             get
             {
                 string color = melsaTor.Registry.GetStringValue(RegistryKeyName, "shortbreakcolor", "green");
-                var found = FindTimeManagementColor(color);
-                return found;
+                return FindTimeManagementColor(color);
             }
             set
             {
@@ -295,8 +286,7 @@ namespace melsaTor.ViewModel
             get
             {
                 string color = melsaTor.Registry.GetStringValue(RegistryKeyName, "longbreakcolor", "yellow");
-                var found = FindTimeManagementColor(color);
-                return found;
+                return FindTimeManagementColor(color);
             }
             set
             {
@@ -313,15 +303,13 @@ namespace melsaTor.ViewModel
         /// </summary>
         internal static BusylightJingleModel FindBusylightJingleModel(int sound)
         {
-            BusylightJingleModel ret = null;
-
             foreach (BusylightJingleModel item in sounds)
             {
                 if (sound == (int)item.JingleClip.GetValueOrDefault())
                     return item;
             }
 
-            return ret;
+            return null;
         }
 
         public BusylightJingleModel worksoundproperty
@@ -329,8 +317,7 @@ namespace melsaTor.ViewModel
             get
             {
                 int sound = melsaTor.Registry.GetDwordValue(RegistryKeyName, "worksound", 0);
-                BusylightJingleModel model = FindBusylightJingleModel(sound);
-                return model;
+                return FindBusylightJingleModel(sound);
             }
             set
             {
@@ -343,8 +330,7 @@ namespace melsaTor.ViewModel
             get
             {
                 int sound = melsaTor.Registry.GetDwordValue(RegistryKeyName, "shortbreaksound", 0);
-                BusylightJingleModel model = FindBusylightJingleModel(sound);
-                return model;
+                return FindBusylightJingleModel(sound);
             }
             set
             {
@@ -357,8 +343,7 @@ namespace melsaTor.ViewModel
             get
             {
                 int sound = melsaTor.Registry.GetDwordValue(RegistryKeyName, "longbreaksound", 0);
-                BusylightJingleModel model = FindBusylightJingleModel(sound);
-                return model;
+                return FindBusylightJingleModel(sound);
             }
             set
             {
@@ -370,15 +355,13 @@ namespace melsaTor.ViewModel
 
         private TimeManagementSet FindTimeManagementSet(int num)
         {
-            TimeManagementSet ret = null;
-
             foreach (TimeManagementSet tms in sets)
             {
                 if (tms.sets == num)
                     return tms;
             }
 
-            return ret;
+            return null;
         }
 
         public TimeManagementSet setproperty
@@ -386,8 +369,7 @@ namespace melsaTor.ViewModel
             get
             {
                 int sets = melsaTor.Registry.GetDwordValue(RegistryKeyName, "numsets", 4);
-                TimeManagementSet model = FindTimeManagementSet(sets);
-                return model;
+                return FindTimeManagementSet(sets);
             }
             set
             {
